@@ -57,9 +57,15 @@ namespace RTSCamPAstebin.Tests
             Assert.Equal(before.Y + 4f * ahead.Y, Cam.Position.Y, 3);
 
             before = Cam.Position;
+            Run("hold MoveDownOnly", "tick", "release MoveDownOnly");
+            Assert.Equal(before.Y - ahead.Y, Cam.Position.Y, 3);
+            before = Cam.Position;
             Run("hold MoveRightOnly", "tick", "release MoveRightOnly", "tick 12");
             Assert.True(Cam.Position.X > before.X + 0.1f);
             Assert.Equal(Cam.Position, World.Focus);
+
+            Run("mouse 0 8", "tick");
+            Assert.Equal(-99f, Cam.Rotation.X);
         }
 
         [Fact]

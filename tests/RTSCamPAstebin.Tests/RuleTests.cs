@@ -54,7 +54,7 @@ namespace RTSCamPAstebin.Tests
         }
 
         [Fact]
-        public void AClickedVehicleStandsForItsDriverElseItsPassenger()
+        public void AClickFindsTheDriverElseThePassengerElseANearbyPed()
         {
             Vehicle car = NewVehicle("car", 0f, 8f), empty = NewVehicle("car", 5f, 12f);
             Ped driver = NewPed(9f, 9f), passenger = NewPed(9f, 20f);
@@ -69,6 +69,11 @@ namespace RTSCamPAstebin.Tests
             Assert.Same(passenger, passenger.Group.Leader);
             Assert.DoesNotContain("Teams deselected", Click("Attack", new Vector3(5f, 8.5f, 0f)));
             Assert.StartsWith("Teams: 2", Overview());
+
+            Ped far = NewPed(0f, 38f);
+            Run("mouse 0 -9", "tick");
+            Click("Attack", new Vector3(0f, 34.5f, 0f));
+            Assert.Same(passenger.Group, far.Group);
         }
 
         [Fact]
@@ -127,6 +132,8 @@ namespace RTSCamPAstebin.Tests
             Seat(foeDriver, foeCar, "driver");
             Claim(leader);
             Seat(leader, own, "driver");
+            Run("tick");
+            Assert.Contains(World.Markers, m => m.StartsWith("ChevronUpx2 at (3, 9, 4)"));
 
             Assert.Contains("Escort that car.", Click("Aim", friendCar));
             Assert.Equal("TASK_VEHICLE_ESCORT(#3, #4, -1, 200, 53, 0, 0, 20)", leader.Order.ToString());
@@ -211,8 +218,10 @@ namespace RTSCamPAstebin.Tests
             before = Cam.Position;
             Run("hold MoveUpOnly", "tick");
             Assert.Equal(before.Y + 0.4f * ahead.Y, Cam.Position.Y, 3);
+            Run("release MoveUpOnly", "hold WeaponWheelPrev", "tick", "release WeaponWheelPrev", "hold Jump", "tick");
+            Assert.Equal(9f, Cam.Position.Z - Player.Position.Z, 3);
             before = Cam.Position;
-            Run("hold Jump", "tick");
+            Run("hold MoveUpOnly", "tick");
             Assert.Equal(before.Z + ahead.Z, Cam.Position.Z, 3);
         }
     }
