@@ -102,8 +102,8 @@ namespace GTA.Native
                 case Hash.CREATE_GROUP:
                     return new PedGroup();
                 case Hash.SET_PED_AS_GROUP_LEADER:
-                    PedOf(a[0]).Group = (PedGroup)a[1].Value;
                     ((PedGroup)a[1].Value).Leader = PedOf(a[0]);
+                    ((PedGroup)a[1].Value).Leader.Group = (PedGroup)a[1].Value;
                     return null;
                 case Hash.SET_PED_AS_GROUP_MEMBER:
                     PedOf(a[0]).Group = (PedGroup)a[1].Value;
@@ -157,8 +157,9 @@ namespace GTA.Native
             if (a.Length > 0 && (!named || hash.ToString().StartsWith("TASK_")))
             {
                 Order order = new Order(named ? hash.ToString() : "0x" + ((ulong)hash).ToString("X16"), a.Skip(1).Select(arg => arg.Value).ToArray());
+                Ped ped = PedOf(a[0]);
                 if (World.OpenSequence != null && 0.Equals(a[0].Value)) World.OpenSequence.Steps.Add(order);
-                else if (PedOf(a[0]) != null) PedOf(a[0]).Order = order;
+                else if (ped != null) ped.Order = order;
             }
             return null;
         }

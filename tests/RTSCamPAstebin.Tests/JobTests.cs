@@ -1,4 +1,3 @@
-using System.Linq;
 using GTA;
 using GTA.Math;
 using Xunit;
