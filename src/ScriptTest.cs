@@ -840,7 +840,7 @@ namespace RTSCamPAstebin
                             if (team.Leader().IsInCombat)
                             {
                                 TaskSequence closeSequence = new TaskSequence();
-                                Function.Call(Hash.TASK_HELI_MISSION, team.Leader().Handle, team.Leader().CurrentVehicle.Handle, 0, 0, Land.X, Land.Y, Land.Z, 20, 40f, 1f, 36f, 15, 15, -1f, 1);
+                                Function.Call(Hash.TASK_HELI_MISSION, 0, team.Leader().CurrentVehicle.Handle, 0, 0, Land.X, Land.Y, Land.Z, 20, 40f, 1f, 36f, 15, 15, -1f, 1);
                                 closeSequence.Close();
                                 team.Leader().Task.PerformSequence(closeSequence);
                                 closeSequence.Dispose();

@@ -108,6 +108,14 @@ namespace RTSCamPAstebin
             {
                 PedTeam.Remove(ped);
             }
+            // Releases what AddMember set up, as Clear does, so a dropped or dead ped loses its
+            // blip and goes back to the game.
+            if (ped.CurrentBlip.Exists()) ped.CurrentBlip.Remove();
+            if (!ped.IsPlayer)
+            {
+                ped.AlwaysKeepTask = false;
+                ped.MarkAsNoLongerNeeded();
+            }
         }
 
         public void Handle()
@@ -203,11 +211,11 @@ namespace RTSCamPAstebin
             {
                 if (PedTeam.Count > 1)
                 {
-                    // PedTeam[1] becomes both the game group leader and, after RemoveAt(0) shifts
-                    // the list, PedTeam[0]. The dead leader is dropped from the list without
-                    // leaving the game group.
+                    // PedTeam[1] becomes both the game group leader and, after RemoveMember drops
+                    // the dead leader, PedTeam[0]. The dead leader leaves the game group too and is
+                    // released.
                     Function.Call(Hash.SET_PED_AS_GROUP_LEADER, PedTeam[1].Handle, Group);
-                    PedTeam.RemoveAt(0);
+                    RemoveMember(PedTeam[0]);
                 }
                 else
                 {
@@ -233,6 +241,7 @@ namespace RTSCamPAstebin
                 {
                     ped.LeaveGroup();
                     Function.Call(Hash.REMOVE_PED_FROM_GROUP, new InputArgument[] { ped.Handle });
+                    if (ped.CurrentBlip.Exists()) ped.CurrentBlip.Remove();
                     // The player ped keeps its task and persistence; only other peds are released
                     // back to the game.
                     if (!ped.IsPlayer)

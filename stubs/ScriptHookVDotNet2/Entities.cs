@@ -165,6 +165,11 @@ namespace GTA
         {
             return Present;
         }
+
+        public void Remove()
+        {
+            Present = false;
+        }
     }
 
     public sealed class PedGroup

@@ -141,6 +141,7 @@ namespace RTSCamPAstebin.Tests
 
             Run("kill " + member.Handle, "tick");
             Assert.Equal("Teams: 1~n~Color [Yellow]-1-", World.HelpText);
+            Assert.False(member.IsPersistent || member.AlwaysKeepTask || member.CurrentBlip.Exists());
             Deselect();
             Run("tick");
             Assert.Equal(BlipColor.Yellow, leader.CurrentBlip.Color);

@@ -85,11 +85,13 @@ namespace RTSCamPAstebin.Tests
             Run("kill " + a.Handle, "tick");
             Assert.Same(b, b.Group.Leader);
             Assert.Equal("Teams: 1~n~Color [Yellow]-1-", Overview());
+            Assert.Null(a.Group);
+            Assert.False(a.IsPersistent || a.AlwaysKeepTask || a.CurrentBlip.Exists());
 
             Run("kill " + b.Handle, "tick 2");
             Assert.Equal("Teams: 0", Overview());
             Assert.Null(b.Group);
-            Assert.False(b.IsPersistent || b.AlwaysKeepTask);
+            Assert.False(b.IsPersistent || b.AlwaysKeepTask || b.CurrentBlip.Exists());
 
             Claim(c);
             Claim(c);
@@ -151,6 +153,7 @@ namespace RTSCamPAstebin.Tests
         {
             Ped leader = NewPed(0f, 5f), friendDriver = NewPed(20f, 20f, "PLAYER");
             Vehicle heli = NewVehicle("heli", 3f, 9f, 4f), friendCar = NewVehicle("car", -4f, 12f);
+            Ped foe = NewPed(-2f, 7f);
             Seat(friendDriver, friendCar, "driver");
             Claim(leader);
             Seat(leader, heli, "driver");
@@ -159,6 +162,9 @@ namespace RTSCamPAstebin.Tests
             Assert.Same(friendDriver, leader.Order.Arguments[1]);
             Assert.Contains("Land the heli.", Click("Aim", heli));
             Assert.Equal("TASK_HELI_MISSION(4, 0, 0, 3, 9, 0, 20, 40, 1, 36, 15, 15, -1, 1)", leader.Order.ToString());
+            Click("Aim", foe);
+            Click("Aim", heli);
+            Assert.Equal("PerformSequence(TASK_HELI_MISSION(4, 0, 0, 3, 9, 0, 20, 40, 1, 36, 15, 15, -1, 1))", leader.Order.ToString());
             heli.Position = new Vector3(3f, 9f, 0f);
             Assert.Contains("Leave the heli.", Click("Aim", heli));
             Assert.Equal("LeaveVehicle()", leader.Order.ToString());
