@@ -23,7 +23,7 @@ namespace RTSCamPAstebin
         public Team(Ped ped, System.Drawing.Color teamcolor)
         {
             // The group must exist before AddMember, which assigns the first ped as its leader.
-            Group = Function.Call<PedGroup>(Hash.CREATE_GROUP, new InputArgument[0]);
+            Group = Function.Call<PedGroup>(Hash.CREATE_GROUP);
             this.AddMember(ped);      
             // Colour is set after the first AddMember, so the founding ped's blip gets the default
             // red; Handle later recolours it to the team colour.
@@ -40,7 +40,7 @@ namespace RTSCamPAstebin
             ped.AlwaysKeepTask = true;
             ped.IsPersistent = true;
             ped.RelationshipGroup = Game.GenerateHash("PLAYER");
-            Function.Call(Hash.REMOVE_PED_FROM_GROUP, new InputArgument[] { ped.Handle });
+            Function.Call(Hash.REMOVE_PED_FROM_GROUP, ped.Handle);
             if (PedTeam.Count == 0)
             {
                 Function.Call(Hash.SET_PED_NEVER_LEAVES_GROUP, ped, true);
@@ -103,7 +103,7 @@ namespace RTSCamPAstebin
         public void RemoveMember(Ped ped)
         {
             ped.LeaveGroup();
-            Function.Call(Hash.REMOVE_PED_FROM_GROUP, new InputArgument[] { ped.Handle });
+            Function.Call(Hash.REMOVE_PED_FROM_GROUP, ped.Handle);
             if (PedTeam.Contains(ped))
             {
                 PedTeam.Remove(ped);
@@ -240,7 +240,7 @@ namespace RTSCamPAstebin
                 if (ScriptTest.CanWeUse(ped))
                 {
                     ped.LeaveGroup();
-                    Function.Call(Hash.REMOVE_PED_FROM_GROUP, new InputArgument[] { ped.Handle });
+                    Function.Call(Hash.REMOVE_PED_FROM_GROUP, ped.Handle);
                     if (ped.CurrentBlip.Exists()) ped.CurrentBlip.Remove();
                     // The player ped keeps its task and persistence; only other peds are released
                     // back to the game.
