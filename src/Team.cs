@@ -140,19 +140,19 @@ namespace RTSCamPAstebin
                         //is leader
                         if (!member.IsOnFoot) crouchOffset = 2f;
                         World.DrawMarker(MarkerType.ChevronUpx2,
-                                member.Position + new Vector3(0, 0, (2f + crouchOffset)),
+                                member.Position + new Vector3(0, 0, 2f + crouchOffset),
                                 new Vector3(0, 0, 0),
                                 new Vector3(0, 180, 0),
-                                new Vector3((1), (1), (1)),
+                                new Vector3(1, 1, 1),
                                 color);
                     }
                     else
                     {
                         World.DrawMarker(MarkerType.ChevronUpx1,
-                                     member.Position + new Vector3(0, 0, (2f + crouchOffset)),
+                                     member.Position + new Vector3(0, 0, 2f + crouchOffset),
                                      new Vector3(0, 0, 0),
                                      new Vector3(0, 180, 0),
-                                     new Vector3((1), (1), (1)),
+                                     new Vector3(1, 1, 1),
                                      color);
                         if (!member.IsAlive)
                         {
