@@ -208,15 +208,15 @@ namespace RTSCamPAstebin
                     // claim ped
                     if (Game.IsControlJustPressed(2, Control.Attack))
                     {
-                        RaycastResult CursorPlease = RaycastGeneral(cursorPosScaled);
+                        RaycastResult CursorRay = RaycastGeneral(cursorPosScaled);
 
                         clickreftime = Game.GameTime + 1000;
-                        clickon = CursorPlease.HitCoords;
+                        clickon = CursorRay.HitCoords;
 
                         Entity CursorEntity = null;
 
-                        if (CursorPlease.DitHitEntity) CursorEntity = CursorPlease.HitEntity;
-                        else if (CursorPlease.HitCoords != Vector3.Zero)
+                        if (CursorRay.DitHitEntity) CursorEntity = CursorRay.HitEntity;
+                        else if (CursorRay.HitCoords != Vector3.Zero)
                         {
                             // try to find something nearby
                             float searchrad = 1f;
@@ -224,13 +224,13 @@ namespace RTSCamPAstebin
                             // for peds instead of 1, since a distant ped covers fewer pixels.
                             if(RTSCam.Position.DistanceTo(clickon) > 30) searchrad = 4f;
 
-                            Ped[] collided = World.GetNearbyPeds(CursorPlease.HitCoords, searchrad);
+                            Ped[] collided = World.GetNearbyPeds(CursorRay.HitCoords, searchrad);
                             if (collided.Length > 0) CursorEntity = collided[0];
                             else
                             {
                                 // Vehicles use a fixed 5-unit search radius, and only when no ped
                                 // was found.
-                                Vehicle[] collidedVEH = World.GetNearbyVehicles(CursorPlease.HitCoords, 5f);
+                                Vehicle[] collidedVEH = World.GetNearbyVehicles(CursorRay.HitCoords, 5f);
                                 if (collidedVEH.Length > 0) CursorEntity = collidedVEH[0];
                             }
                         }
@@ -261,11 +261,11 @@ namespace RTSCamPAstebin
                                 {
                                     Ped CursorPed = CursorEntity as Ped;
 
-                                    bool b = false;
+                                    bool NoTeamsYet = false;
 
                                     // With no teams yet, the first clicked ped always starts a new
                                     // team.
-                                    if (Teams.Count == 0) b = true;
+                                    if (Teams.Count == 0) NoTeamsYet = true;
                                     
                                     // check if ped is in the selected team already
                                     int TeamValue = 0;
@@ -351,7 +351,7 @@ namespace RTSCamPAstebin
                                     }
 
                                     // makes sure we can add team
-                                    if ((TeamValue == Teams.Count || b) && CanWeUse(CursorPed))
+                                    if ((TeamValue == Teams.Count || NoTeamsYet) && CanWeUse(CursorPed))
                                     {
                                         // The colour is picked by how many teams already exist:
                                         // Yellow for the first, then Red, White, Green and Blue.
@@ -363,9 +363,9 @@ namespace RTSCamPAstebin
                                         if (Teams.Count == 4) color = Color.Blue;
                                         if (Teams.Count > 4) color = Color.Black;
 
-                                        Team tem = new Team(CursorPed, color);
-                                        Teams.Add(tem);
-                                        tem.Selected = true;
+                                        Team newTeam = new Team(CursorPed, color);
+                                        Teams.Add(newTeam);
+                                        newTeam.Selected = true;
                                         if (Debug) UI.Notify("New Team added, Color" + color.ToString() + ".");
                                     }
                                 }
@@ -386,14 +386,14 @@ namespace RTSCamPAstebin
                     // tell ped what to do
                     if (Game.IsControlJustPressed(2, Control.Aim))
                     {
-                        RaycastResult CursorPlease = RaycastGeneral(cursorPosScaled);
+                        RaycastResult CursorRay = RaycastGeneral(cursorPosScaled);
 
                         clickreftime = Game.GameTime + 1000;
-                        clickon = CursorPlease.HitCoords;
+                        clickon = CursorRay.HitCoords;
 
                         Entity CursorEntity = null;
 
-                        if (CursorPlease.DitHitEntity) CursorEntity = CursorPlease.HitEntity;
+                        if (CursorRay.DitHitEntity) CursorEntity = CursorRay.HitEntity;
 
                         foreach (Team team in Teams)
                         {
@@ -457,20 +457,20 @@ namespace RTSCamPAstebin
                                         }
                                     }
                                 }
-                                else if(CursorPlease.HitCoords != Vector3.Zero)
+                                else if(CursorRay.HitCoords != Vector3.Zero)
                                 {
                                     if(CanWeUse(team.Leader().CurrentVehicle))
                                     {
                                         // When the leader is in a vehicle, clicking within 5 units
                                         // of them means get out rather than drive.
-                                        if (CursorPlease.HitCoords.DistanceTo(team.Leader().Position) < 5f)
+                                        if (CursorRay.HitCoords.DistanceTo(team.Leader().Position) < 5f)
                                         {
                                             LeaveVehicle(team);
                                             continue;
                                         }
                                     }
 
-                                    GoThereSmart(team, CursorPlease.HitCoords);
+                                    GoThereSmart(team, CursorRay.HitCoords);
                                 }
                             }
                         }
@@ -496,7 +496,7 @@ namespace RTSCamPAstebin
                     }
 
                     // simple height adjust
-                    bool dothis = !Game.IsControlPressed(2, Control.Jump); // if you jump the height is locked
+                    bool adjustHeight = !Game.IsControlPressed(2, Control.Jump); // if you jump the height is locked
                     
                     if (Game.IsControlPressed(2, Control.Sprint))
                     {
@@ -507,18 +507,18 @@ namespace RTSCamPAstebin
 
                     float heightincrimants = 1f;
                     
-                    if (dothis) // adjust height
+                    if (adjustHeight) // adjust height
                     {
-                        RaycastResult QQ = World.Raycast(RTSCam.Position, new Vector3(0, 0, -1), 100f, IntersectOptions.Map, Game.Player.Character);
+                        RaycastResult GroundRay = World.Raycast(RTSCam.Position, new Vector3(0, 0, -1), 100f, IntersectOptions.Map, Game.Player.Character);
                         // Height is held inside a band rather than at an exact value. With
                         // DesiredHeight 10, the camera climbs when it is under 8 above the ground
                         // hit and sinks when it is over 10. Between those heights smoothcam decays
                         // toward zero.
-                        if (RTSCam.Position.Z - QQ.HitCoords.Z < DesiredHeight - 2)
+                        if (RTSCam.Position.Z - GroundRay.HitCoords.Z < DesiredHeight - 2)
                         {
                             smoothcam += 0.05f;
                         }
-                        else if (RTSCam.Position.Z - QQ.HitCoords.Z > DesiredHeight)
+                        else if (RTSCam.Position.Z - GroundRay.HitCoords.Z > DesiredHeight)
                         {
                             smoothcam -= 0.05f;
                         }
@@ -534,10 +534,10 @@ namespace RTSCamPAstebin
                         smoothcam = (float)Math.Round(smoothcam, 2);
 
                         // less sensitive when low
-                        if (RTSCam.Position.Z - QQ.HitCoords.Z < 6f) heightincrimants = 0.4f;
+                        if (RTSCam.Position.Z - GroundRay.HitCoords.Z < 6f) heightincrimants = 0.4f;
 
                         // more sensitive when high
-                        if (RTSCam.Position.Z - QQ.HitCoords.Z > 20f) heightincrimants = 2f;
+                        if (RTSCam.Position.Z - GroundRay.HitCoords.Z > 20f) heightincrimants = 2f;
                     }
                     else if (smoothcam != 0f) smoothcam = 0f;
 
@@ -610,7 +610,7 @@ namespace RTSCamPAstebin
                     }
                     
                     // update position
-                    if (!dothis) RTSCam.Position = vel;
+                    if (!adjustHeight) RTSCam.Position = vel;
                     else RTSCam.Position = new Vector3(vel.X, vel.Y, currentHeight + smoothcam);
                     // Let the modifier slow down
                     if (modifier > 0) modifier = 0;

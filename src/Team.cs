@@ -124,7 +124,7 @@ namespace RTSCamPAstebin
             {
                 foreach (Ped member in PedTeam)
                 {
-                    float crouchOffset = 0;
+                    float vehicleOffset = 0;
 
                     // While selected, every member's blip turns white; the else branch restores
                     // the team colour once deselected.
@@ -138,9 +138,9 @@ namespace RTSCamPAstebin
                     if (member == PedTeam[0])
                     {
                         //is leader
-                        if (!member.IsOnFoot) crouchOffset = 2f;
+                        if (!member.IsOnFoot) vehicleOffset = 2f;
                         World.DrawMarker(MarkerType.ChevronUpx2,
-                                member.Position + new Vector3(0, 0, 2f + crouchOffset),
+                                member.Position + new Vector3(0, 0, 2f + vehicleOffset),
                                 new Vector3(0, 0, 0),
                                 new Vector3(0, 180, 0),
                                 new Vector3(1, 1, 1),
@@ -149,7 +149,7 @@ namespace RTSCamPAstebin
                     else
                     {
                         World.DrawMarker(MarkerType.ChevronUpx1,
-                                     member.Position + new Vector3(0, 0, 2f + crouchOffset),
+                                     member.Position + new Vector3(0, 0, 2f + vehicleOffset),
                                      new Vector3(0, 0, 0),
                                      new Vector3(0, 180, 0),
                                      new Vector3(1, 1, 1),
