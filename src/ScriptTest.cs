@@ -544,14 +544,14 @@ namespace RTSCamPAstebin
 
 
                     // ok i dont know what this part does tbh
-                    Vector3 vel = RTSCam.Position;
+                    Vector3 newPos = RTSCam.Position;
                     Vector3 dir = RotationToDirection(RTSCam.Rotation);
                     float currentHeight = RTSCam.Position.Z;
 
-                    Vector3 otherRight = RTSCam.Rotation + new Vector3(0, 0, -10);
+                    Vector3 rotRight = RTSCam.Rotation + new Vector3(0, 0, -10);
                     // Takes the difference of two forward directions 10 degrees apart in yaw. The
                     // result points sideways relative to the camera and is used for strafing.
-                    Vector3 vel3 = RotationToDirection(RTSCam.Rotation + new Vector3(0, 0, 10)) - RotationToDirection(otherRight);
+                    Vector3 leftChord = RotationToDirection(RTSCam.Rotation + new Vector3(0, 0, 10)) - RotationToDirection(rotRight);
 
                     bool moved = false;
 
@@ -561,30 +561,30 @@ namespace RTSCamPAstebin
                     if (Game.IsControlPressed(0, Control.MoveUpOnly))
                     {
                         modifier = modifier + (1f * heightincrimants);
-                        vel += dir * modifier;
+                        newPos += dir * modifier;
                         moved = true;
                     }
 
                     if (Game.IsControlPressed(0, Control.MoveDownOnly))
                     {
                         modifier = modifier + (1f * heightincrimants);
-                        vel -= dir * modifier;
+                        newPos -= dir * modifier;
                         moved = true;
                     }
 
                     if (Game.IsControlPressed(0, Control.MoveLeftOnly))
                     {
                         modifier = modifier + (1f * heightincrimants);
-                        // Sideways moves use twice the modifier because vel3 is a short chord, not
+                        // Sideways moves use twice the modifier because leftChord is a short chord, not
                         // a unit vector.
-                        vel += vel3 * (modifier * 2);
+                        newPos += leftChord * (modifier * 2);
                         moved = true;
                     }
 
                     if (Game.IsControlPressed(0, Control.MoveRightOnly))
                     {
                         modifier = modifier + (1f * heightincrimants);
-                        vel -= vel3 * (modifier * 2);
+                        newPos -= leftChord * (modifier * 2);
                         moved = true;
                     }
 
@@ -593,7 +593,7 @@ namespace RTSCamPAstebin
                         // With no movement key pressed, the position falls back to LastCamPos.
                         // That equals the position read at the start of this method, so the camera
                         // holds still.
-                        vel = vel + (LastCamPos - vel);
+                        newPos = newPos + (LastCamPos - newPos);
                        
                     }
 
@@ -610,8 +610,8 @@ namespace RTSCamPAstebin
                     }
                     
                     // update position
-                    if (!adjustHeight) RTSCam.Position = vel;
-                    else RTSCam.Position = new Vector3(vel.X, vel.Y, currentHeight + smoothcam);
+                    if (!adjustHeight) RTSCam.Position = newPos;
+                    else RTSCam.Position = new Vector3(newPos.X, newPos.Y, currentHeight + smoothcam);
                     // Let the modifier slow down
                     if (modifier > 0) modifier = 0;
                 }
@@ -705,19 +705,19 @@ namespace RTSCamPAstebin
         public static Vector3 ScreenRelToWorld(Vector3 camPos, Vector3 camRot, Vector2 coord)
         {
             Vector3 forwardDirection = RotationToDirection(camRot);
-            Vector3 otherRight1 = camRot + new Vector3(10, 0, 0);
-            Vector3 otherRight2 = camRot + new Vector3(-10, 0, 0);
-            Vector3 otherRight3 = camRot + new Vector3(0, 0, -10);
-            Vector3 otherRight4 = camRot + new Vector3(0, 0, 10);
-            Vector3 vel = RotationToDirection(otherRight4) - RotationToDirection(otherRight3);
-            Vector3 diff = RotationToDirection(otherRight1) - RotationToDirection(otherRight2);
+            Vector3 rotUp = camRot + new Vector3(10, 0, 0);
+            Vector3 rotDown = camRot + new Vector3(-10, 0, 0);
+            Vector3 rotRight = camRot + new Vector3(0, 0, -10);
+            Vector3 rotLeft = camRot + new Vector3(0, 0, 10);
+            Vector3 leftChord = RotationToDirection(rotLeft) - RotationToDirection(rotRight);
+            Vector3 upChord = RotationToDirection(rotUp) - RotationToDirection(rotDown);
             double rotationAngle = -DegToRad(camRot.Y);
             float sr = (float)Math.Sin(rotationAngle);
             float cr = (float)Math.Cos(rotationAngle);
-            Vector3 vertical = vel * cr - diff * sr;
-            Vector3 horizontal = vel * sr + diff * cr;
+            Vector3 xAxis = leftChord * cr - upChord * sr;
+            Vector3 yAxis = leftChord * sr + upChord * cr;
             Vector2 v;
-            var isOnScreen = WorldToScreenRel(camPos + forwardDirection * 10 + vertical + horizontal, out v);
+            var isOnScreen = WorldToScreenRel(camPos + forwardDirection * 10 + xAxis + yAxis, out v);
             // Every failure path returns the point 10 units straight ahead. A bad projection
             // therefore aims at the screen centre instead of producing an undefined point.
             if (!isOnScreen) return camPos + forwardDirection * 10;
@@ -731,10 +731,10 @@ namespace RTSCamPAstebin
             if (Math.Abs(v.X - w.X) < 0.001 || Math.Abs(v.Y - w.Y) < 0.001) return camPos + forwardDirection * 10;
 
             // Linear interpolation between the projected centre and a point offset by
-            // vertical+horizontal. A cursor at the reference's own screen position gives x = y =
+            // xAxis+yAxis. A cursor at the reference's own screen position gives x = y =
             // 1.
             float x = (coord.X - w.X) / (v.X - w.X), y = (coord.Y - w.Y) / (v.Y - w.Y);
-            return camPos + forwardDirection * 10 + vertical * x + horizontal * y;
+            return camPos + forwardDirection * 10 + xAxis * x + yAxis * y;
         }
 
         public static bool WorldToScreenRel(Vector3 worldCoords, out Vector2 screenCoords)
@@ -756,9 +756,9 @@ namespace RTSCamPAstebin
             return deg * Math.PI / 180.0;
         }
 
-        public static double RadToDeg(double deg)
+        public static double RadToDeg(double rad)
         {
-            return deg * 180.0 / Math.PI;
+            return rad * 180.0 / Math.PI;
         }
 
         /// <summary>
@@ -962,13 +962,13 @@ namespace RTSCamPAstebin
             }
         }
 
-        public static bool IsPosBehindEntity(Vector3 pos, Entity ent1, float MinBehindDistance, float MaxBehindDistance)
+        public static bool IsPosBehindEntity(Vector3 pos, Entity ent, float MinBehindDistance, float MaxBehindDistance)
         {
             // A negative local Y offset means the point is behind the entity. The result is true
             // only when it lies strictly between the min and max distances back.
-            bool isdesiredbehind1 = Function.Call<Vector3>(Hash.GET_OFFSET_FROM_ENTITY_GIVEN_WORLD_COORDS, ent1, pos.X, pos.Y, pos.Z).Y * -1 > MinBehindDistance;
-            bool isdesiredbehind2 = Function.Call<Vector3>(Hash.GET_OFFSET_FROM_ENTITY_GIVEN_WORLD_COORDS, ent1, pos.X, pos.Y, pos.Z).Y * -1 < MaxBehindDistance;
-            return isdesiredbehind1 && isdesiredbehind2;
+            bool isBeyondMin = Function.Call<Vector3>(Hash.GET_OFFSET_FROM_ENTITY_GIVEN_WORLD_COORDS, ent, pos.X, pos.Y, pos.Z).Y * -1 > MinBehindDistance;
+            bool isWithinMax = Function.Call<Vector3>(Hash.GET_OFFSET_FROM_ENTITY_GIVEN_WORLD_COORDS, ent, pos.X, pos.Y, pos.Z).Y * -1 < MaxBehindDistance;
+            return isBeyondMin && isWithinMax;
         }
     }
 }
