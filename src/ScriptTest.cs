@@ -659,15 +659,13 @@ namespace RTSCamPAstebin
             var camPos = RTSCam.Position;
             var camRot = RTSCam.Rotation;
             var point3D = ScreenRelToWorld(camPos, camRot, screenCoord);
-            var rayStart = camPos;
-            var rayEnd = point3D;
             Entity CurrEnt = Game.Player.Character;
             if (Game.Player.Character.IsInVehicle()) CurrEnt = Game.Player.Character.CurrentVehicle; // just to make sure you dont target your own vehicle
             
-            Vector3 dir = rayEnd - rayStart;
+            Vector3 dir = point3D - camPos;
             dir.Normalize();
 
-            RaycastResult ray = World.Raycast(rayStart + dir * 1f, rayStart + dir * 100f, IntersectOptions.Everything, CurrEnt);
+            RaycastResult ray = World.Raycast(camPos + dir * 1f, camPos + dir * 100f, IntersectOptions.Everything, CurrEnt);
 
             if (ray.HitCoords != Vector3.Zero) DrawLine(World.RenderingCamera.Position, ray.HitCoords);
 
@@ -681,18 +679,15 @@ namespace RTSCamPAstebin
             var camPos = RTSCam.Position;
             var camRot = RTSCam.Rotation;
             var point3D = ScreenRelToWorld(camPos, camRot, screenCoord);
-            var rayStart = camPos;
-            var rayEnd = point3D;
-            Entity CurrEnt = null;
             
-            Vector3 dir = rayEnd - rayStart;
+            Vector3 dir = point3D - camPos;
             dir.Normalize();
 
-            RaycastResult ray = World.Raycast(rayStart + dir * 1f, rayStart + dir * 100f, IntersectOptions.Everything, CurrEnt);
+            RaycastResult ray = World.Raycast(camPos + dir * 1f, camPos + dir * 100f, IntersectOptions.Everything, null);
 
             // The first ray checks everything up to 100 units. If it hits nothing, a map-only ray
             // continues from 100 to 500 units so distant ground can still be targeted.
-            if (ray.HitCoords == Vector3.Zero) ray = World.Raycast(rayStart + dir * 100f, rayStart + dir * 500f, IntersectOptions.Map, CurrEnt);
+            if (ray.HitCoords == Vector3.Zero) ray = World.Raycast(camPos + dir * 100f, camPos + dir * 500f, IntersectOptions.Map, null);
 
             return ray;
         }
