@@ -848,7 +848,7 @@ namespace RTSCamPAstebin
                 }
                 else
                 {
-                    Function.Call<bool>(Hash.TASK_LEAVE_VEHICLE, team.Leader(), team.Leader().CurrentVehicle, 0);
+                    Function.Call(Hash.TASK_LEAVE_VEHICLE, team.Leader(), team.Leader().CurrentVehicle, 0);
                     UI.ShowSubtitle("Leave the " + team.Leader().CurrentVehicle.FriendlyName + ".", 1000);
                 }
             }
