@@ -575,8 +575,8 @@ namespace RTSCamPAstebin
                     if (Game.IsControlPressed(0, Control.MoveLeftOnly))
                     {
                         modifier = modifier + (1f * heightincrimants);
-                        // Sideways moves use twice the modifier because leftChord is a short chord, not
-                        // a unit vector.
+                        // Sideways moves use twice the modifier because leftChord is a short
+                        // chord, not a unit vector.
                         newPos += leftChord * (modifier * 2);
                         moved = true;
                     }
@@ -726,8 +726,7 @@ namespace RTSCamPAstebin
             if (Math.Abs(v.X - w.X) < 0.001 || Math.Abs(v.Y - w.Y) < 0.001) return camPos + forwardDirection * 10;
 
             // Linear interpolation between the projected centre and a point offset by
-            // xAxis+yAxis. A cursor at the reference's own screen position gives x = y =
-            // 1.
+            // xAxis+yAxis. A cursor at the reference's own screen position gives x = y = 1.
             float x = (coord.X - w.X) / (v.X - w.X), y = (coord.Y - w.Y) / (v.Y - w.Y);
             return camPos + forwardDirection * 10 + xAxis * x + yAxis * y;
         }
